@@ -1,0 +1,32 @@
+namespace APLClasses
+{
+    using Bridge;
+    using APLClasses;
+    
+    public partial class Primitives
+    {
+        private static Bridge.ToTelsalin telsalinBridge;
+        
+        static Primitives()
+        {
+            // Created once per type; every instance shares this bridge, so per-instance state
+            // travels only as the handle argument.
+            telsalinBridge = new Bridge.ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(), "aplclasses1", "APLClasses.Primitives", 1, typeof(Primitives), null, null);
+            __nf();
+        }
+        
+        private int handle;
+        
+        private int __nb4e08a37812e71d5a920cacb()
+        {
+            return this.handle;
+        }
+        
+        public int[] IndexGen(int N)
+        {
+            // The cast through object keeps the conversion a plain runtime cast, so a result that
+            // is not an int array throws InvalidCastException here rather than returning null.
+            return ((int[])(object)Primitives.telsalinBridge.Call("IndexGen", null, this.handle, N, typeof(int[])));
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+namespace DalvaTia{
+public class SimpleCtl:System.Web.UI.Control{
+/// <summary>
+/// Static field initializers run before the static constructor body, so this session object already
+/// exists when telsalin_initializer runs.
+/// </summary>
+private static ToTelsalin log=new ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(),"temp","DalvaTia.SimpleCtl",1,typeof(SimpleCtl),null,null);
+private int telsalin_instance;
+private int __nb4e08a37812e71d5a920cacb(){return telsalin_instance;} 
+private  void telsalin_constructor(){
+} 
+private static  void telsalin_initializer(){
+} 
+/// <summary>
+/// Rendering goes entirely to the session; the base output is produced only if it calls the public
+/// method below.
+/// </summary>
+protected override void Render(System.Web.UI.HtmlTextWriter output){
+log.Call("Render",null,telsalin_instance,output,null);
+} 
+public virtual void __na36643f550c126d906f87486(System.Web.UI.HtmlTextWriter r){
+// This exposes the protected base.Render so that code outside the class can fall back to default
+// rendering.
+base.Render(r);}
+static SimpleCtl(){telsalin_initializer();}
+}
+}
