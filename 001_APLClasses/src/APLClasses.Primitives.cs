@@ -1,17 +1,17 @@
 namespace APLClasses
 {
-    using Bridge;
+    using Telsalin;
     using APLClasses;
     
     public partial class Primitives
     {
-        private static Bridge.ToTelsalin telsalinBridge;
+        private static Telsalin.ToTelsalin telsalinBridge;
         
         static Primitives()
         {
             // Created once per type; every instance shares this bridge, so per-instance state
             // travels only as the handle argument.
-            telsalinBridge = new Bridge.ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(), "aplclasses1", "APLClasses.Primitives", 1, typeof(Primitives), null, null);
+            telsalinBridge = new Telsalin.ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(), "aplclasses1", "APLClasses.Primitives", 1, typeof(Primitives), null, null);
             __nf();
         }
         

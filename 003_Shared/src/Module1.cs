@@ -241,7 +241,7 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
     // pocket's first element instead of indexing it a second time.
     if ((flags & 0xF00) == 0x600 && el >= 0)
     {
-        p = *(Pocket**)((byte*)p + 12 + ((Int32)(flags >> 4 & 15) + el) * 4);
+        p = (Pocket*)*(UInt32*)((byte*)p + 12 + ((Int32)(flags >> 4 & 15) + el) * 4);
         el = -1;
     }
     // The type is re-read from the possibly replaced pocket, because the nested pocket can have a
