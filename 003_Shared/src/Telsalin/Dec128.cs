@@ -27,10 +27,15 @@ namespace Telsalin
                 value.hi = 0x7800000000000000;
             else
             {
-                string[] s = d.ToString("R", CultureInfo.InvariantCulture).Split('E');
-                int point = s[0].IndexOf('.');
-                int exponent = (s.Length > 1 ? Int32.Parse(s[1], CultureInfo.InvariantCulture) : 0) - (point < 0 ? 0 : s[0].Length - point - 1);
-                value.lo = UInt64.Parse(s[0].Replace(".", "").TrimStart('-'), CultureInfo.InvariantCulture);
+                // The fewest digits, from 15 up, that parse back to d; trailing zeros dropped.
+                string s = null;
+                for (int digits = 15; s == null || Double.Parse(s, CultureInfo.InvariantCulture) != d; digits++)
+                    s = d.ToString("E" + (digits - 1), CultureInfo.InvariantCulture);
+                string[] m = s.Split('E');
+                int exponent = Int32.Parse(m[1], CultureInfo.InvariantCulture) - (m[0].Length - m[0].IndexOf('.') - 1);
+                value.lo = UInt64.Parse(m[0].Replace(".", "").TrimStart('-'), CultureInfo.InvariantCulture);
+                for (; value.lo != 0 && value.lo % 10 == 0; exponent++)
+                    value.lo /= 10;
                 value.hi = (ulong)(exponent + 6176) << 49;
             }
             if (d < 0 || 1 / d < 0)
