@@ -65,6 +65,7 @@ namespace Telsalin
         public static IntPtr Start(string workspace)
         {
             Workspace w = new Workspace(workspaces[workspace]);
+            GCHandle.Alloc(w); // the table points at its delegates: keep it for good
             lock (Thunks)
                 Thunks[(IntPtr)w.table] = Shared.Module1.GetDelegateThunks(w.table);
             return (IntPtr)w.table;
