@@ -2,6 +2,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using Telsalin;
 namespace DalvaTia{
 public class SimpleCtl:System.Web.UI.Control{
 /// <summary>
@@ -26,6 +27,7 @@ public virtual void __na36643f550c126d906f87486(System.Web.UI.HtmlTextWriter r){
 // This exposes the protected base.Render so that code outside the class can fall back to default
 // rendering.
 base.Render(r);}
+public SimpleCtl(){telsalin_instance=log.CreateInstance(this);telsalin_constructor();}
 static SimpleCtl(){telsalin_initializer();}
 }
 }

@@ -3,6 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using Telsalin;
 namespace DalvaTia{
 /// <summary>
 /// INamingContainer gives the child controls built in CreateChildControls IDs that are unique on
@@ -50,6 +51,7 @@ log.Call("F2CConvertBtn_Click",null,telsalin_instance,new object[]{args,r},null)
 public void Init(){
 log.Call("Init",null,telsalin_instance,null,null);
 } 
+public TemperatureConverterCtl1(){telsalin_instance=log.CreateInstance(this);telsalin_constructor();}
 static TemperatureConverterCtl1(){telsalin_initializer();}
 }
 }

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using Telsalin;
 namespace DalvaTia{
 /// <summary>
 /// The control handles its own postback data and events instead of using child controls, so it
@@ -52,6 +53,7 @@ log.Call("Render",null,telsalin_instance,output,null);
 } 
 public virtual void __na36643f550c126d906f87486(System.Web.UI.HtmlTextWriter r){
 base.Render(r);}
+public TemperatureConverterCtl2(){telsalin_instance=log.CreateInstance(this);telsalin_constructor();}
 static TemperatureConverterCtl2(){telsalin_initializer();}
 }
 }

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using Telsalin;
 namespace DalvaTia{
 public partial class TemperatureConverterCtl3:System.Web.UI.Control,System.Web.UI.IPostBackEventHandler,System.Web.UI.IPostBackDataHandler{
 private static ToTelsalin log=new ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(),"temp","DalvaTia.TemperatureConverterCtl3",1,typeof(TemperatureConverterCtl3),null,null);
@@ -51,6 +52,7 @@ if((ExportHandler==null)){
 return ;}
 ExportHandler(r,s);
 } 
+public TemperatureConverterCtl3(){telsalin_instance=log.CreateInstance(this);telsalin_constructor();}
 static TemperatureConverterCtl3(){telsalin_initializer();}
 }
 }

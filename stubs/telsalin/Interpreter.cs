@@ -16,6 +16,7 @@ namespace Telsalin
         static readonly Dictionary<string, Type> workspaces = new Dictionary<string, Type> {
             { "aplclasses1", typeof(APLClassesWorkspace) },
             { "aplclasses6", typeof(APLClassesWorkspace) },
+            { "temp", typeof(TempWorkspace) },
         };
 
         // The bridge's entry table (GetDelegateThunks) for each table that Start gave.
