@@ -16,6 +16,7 @@ namespace Telsalin
         static readonly Dictionary<string, Type> workspaces = new Dictionary<string, Type> {
             { "aplclasses1", typeof(APLClassesWorkspace) },
             { "aplclasses6", typeof(APLClassesWorkspace) },
+            { "temp", typeof(TempWorkspace) },
         };
 
         // The bridge's entry table (GetDelegateThunks) for each table that Start gave.
@@ -65,6 +66,7 @@ namespace Telsalin
         public static IntPtr Start(string workspace)
         {
             Workspace w = new Workspace(workspaces[workspace]);
+            GCHandle.Alloc(w); // the table points at its delegates: keep it for good
             lock (Thunks)
                 Thunks[(IntPtr)w.table] = Shared.Module1.GetDelegateThunks(w.table);
             return (IntPtr)w.table;
