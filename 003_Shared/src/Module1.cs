@@ -789,7 +789,7 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
         c2 = (sbyte) s2[0];
         // s1 is reached as an offset from s2. compareDiff lets one cursor, cp2, index both strings
         // at the same position.
-        int compareDiff = (int) (s1 - s2);
+        long compareDiff = s1 - s2;
         // If the first s1 byte is below the first s2 byte, the loop is skipped and -1 is returned
         // straight away.
         if (c1 >= c2) {
