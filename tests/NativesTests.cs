@@ -11,15 +11,6 @@ using M = Telsalin.Shared.Module1;
 
 public unsafe class NativesTests : IDisposable
 {
-    // The runner shadow-copies bridge.dll and its .config, but not the native stand-in beside it.
-    static NativesTests()
-    {
-        var bridge = typeof(G).Assembly;
-        string to = Path.Combine(Path.GetDirectoryName(bridge.Location), "libwin32.so");
-        if (!File.Exists(to))
-            File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(bridge.CodeBase).LocalPath), "libwin32.so"), to);
-    }
-
     readonly List<IntPtr> held = new List<IntPtr>();
 
     // s's chars as bytes, terminated, in a buffer of at least size bytes.
