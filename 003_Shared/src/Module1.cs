@@ -516,7 +516,7 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
     /// </summary>
     internal static char[] __ReadUnicodeFile(string file, int bytes_to_read)
     {
-	Stream input_stream;
+	Stream input_stream = null;
 	byte[] unicode_bytes;
 	byte[] buffer;
 	int read_bytes;
@@ -578,12 +578,15 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
 		    str_buffer = new char[nchars];
 		    unicode.GetChars(buffer, 0, bytes_to_read, str_buffer, 0);
 		}
-
-		input_stream.Close( );
 	    }
 	}
 	catch(Exception) 
 	{
+	}
+	finally
+	{
+	    if ( input_stream != null )
+		input_stream.Close( );
 	}
 
 	return str_buffer;
