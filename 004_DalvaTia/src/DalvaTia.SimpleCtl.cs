@@ -6,10 +6,10 @@ using Telsalin;
 namespace DalvaTia{
 public class SimpleCtl:System.Web.UI.Control{
 /// <summary>
-/// Static field initializers run before the static constructor body, so this session object already
+/// Static field initializers run before the static constructor body, so this bridge already
 /// exists when telsalin_initializer runs.
 /// </summary>
-private static ToTelsalin log=new ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(),"temp","DalvaTia.SimpleCtl",1,typeof(SimpleCtl),null,null);
+private static ToTelsalin telsalinBridge=new ToTelsalin(System.Reflection.Assembly.GetExecutingAssembly(),"temp","DalvaTia.SimpleCtl",1,typeof(SimpleCtl),null,null);
 private int telsalin_instance;
 private int __nb4e08a37812e71d5a920cacb(){return telsalin_instance;} 
 private  void telsalin_constructor(){
@@ -21,13 +21,13 @@ private static  void telsalin_initializer(){
 /// method below.
 /// </summary>
 protected override void Render(System.Web.UI.HtmlTextWriter output){
-log.Call("Render",null,telsalin_instance,output,null);
+telsalinBridge.Call("Render",null,telsalin_instance,output,null);
 } 
-public virtual void __na36643f550c126d906f87486(System.Web.UI.HtmlTextWriter r){
+public virtual void __na36643f550c126d906f87486(System.Web.UI.HtmlTextWriter output){
 // This exposes the protected base.Render so that code outside the class can fall back to default
 // rendering.
-base.Render(r);}
-public SimpleCtl(){telsalin_instance=log.CreateInstance(this);telsalin_constructor();}
+base.Render(output);}
+public SimpleCtl(){telsalin_instance=telsalinBridge.CreateInstance(this);telsalin_constructor();}
 static SimpleCtl(){telsalin_initializer();}
 }
 }
