@@ -1,7 +1,6 @@
 namespace APLClasses
 {
     using Telsalin;
-    using APLClasses;
     
     public partial class Primitives
     {
@@ -24,9 +23,8 @@ namespace APLClasses
         
         public int[] IndexGen(int N)
         {
-            // The cast through object keeps the conversion a plain runtime cast, so a result that
-            // is not an int array throws InvalidCastException here rather than returning null.
-            return ((int[])(object)Primitives.telsalinBridge.Call("IndexGen", null, this.handle, N, typeof(int[])));
+            // A result of any type other than int[] throws InvalidCastException here.
+            return (int[])Primitives.telsalinBridge.Call("IndexGen", null, this.handle, N, typeof(int[]));
         }
     }
 }
