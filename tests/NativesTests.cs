@@ -163,9 +163,9 @@ public unsafe class NativesTests : IDisposable
     public void DecfThreadContextAndIsFinite()
     {
         Assert.True(M.decf_thread_init());
-        uint slot = M.oi;
+        uint slot = M.decfTlsIndex;
         Assert.True(M.decf_thread_init());
-        Assert.Equal(slot, M.oi);
+        Assert.Equal(slot, M.decfTlsIndex);
         M.SetDecfThreadContext((decf_thread_context*)0x1234);
         Assert.Equal((IntPtr)0x1234, pthread_getspecific(slot));
         Assert.NotEqual(0, M.IsFinite(1.5));

@@ -6,8 +6,8 @@ namespace Telsalin.Shared
     partial class Module1
     {
         // The TLS slot of the decimal-float thread context, and whether it has been allocated.
-        internal static uint oi;
-        internal static int oc;
+        internal static uint decfTlsIndex;
+        internal static int decfTlsAllocated;
 
         [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl)]
         unsafe internal static extern byte* strncpy(byte* dst, byte* src, nuint count);

@@ -36,13 +36,13 @@ namespace Telsalin.Shared
         	while (*d != 0)
         		d++;
                 
-            // astrcpy counts the terminator, so subtracting 1 leaves do_ pointing at the new
+            // astrcpy counts the terminator, so subtracting 1 leaves end pointing at the new
             // terminator of the joined string.
-            byte* do_  = (d + astrcpy(d,src) - 1);
+            byte* end  = (d + astrcpy(d,src) - 1);
 
         	// Returns the total length of the joined string plus its terminator, e.g. "ab" + "cd"
         	// gives 5.
-        	return (uint)((do_ - dst) + 1);
+        	return (uint)((end - dst) + 1);
         
         }
         /// <summary>
@@ -382,7 +382,7 @@ namespace Telsalin.Shared
                 if (len >= 2) {
                     object[]  o = new object[len];
                     int[]     ix = new int[len];
-                    System.Type[] looksie = new System.Type[2];
+                    System.Type[] operandTypes = new System.Type[2];
                     int i = 0;
                     while (i < len) {
                         ix[i] = i;
@@ -390,13 +390,13 @@ namespace Telsalin.Shared
                         ++i ;
                     }
 
-                    looksie[0] = o[0].GetType();
+                    operandTypes[0] = o[0].GetType();
                     // Both parameter types are taken from the first element, so the operator
                     // looked up is the (T, T) overload.
-                    looksie[1] = looksie[0];
+                    operandTypes[1] = operandTypes[0];
                     string opName = up != 0 ? "op_LessThan" : "op_GreaterThan";
-                    Telsalin.RefComparer rc = new Telsalin.RefComparer(o, looksie[0].GetMethod(opName, looksie)
-                        , looksie[0].GetMethod(up == 0 ? "op_LessThan" : "op_GreaterThan", looksie));
+                    Telsalin.RefComparer rc = new Telsalin.RefComparer(o, operandTypes[0].GetMethod(opName, operandTypes)
+                        , operandTypes[0].GetMethod(up == 0 ? "op_LessThan" : "op_GreaterThan", operandTypes));
                     System.Array.Sort(ix,rc);
                     // Writes 32-bit indexes over the handle array, so each handle slot afterwards
                     // holds an int index rather than a pointer.
@@ -474,12 +474,12 @@ namespace Telsalin.Shared
         internal static System.Xml.XmlNode GetNamedChild(System.Xml.XmlDocument Doc, System.Xml.XmlNode top, string name)
         {
             int i;
-            System.Xml.XmlNodeList chillun;
+            System.Xml.XmlNodeList children;
 
-            chillun = top.ChildNodes;
-            for (i = 0; i < chillun.Count; ++i) {
-                if (0 == String.Compare(chillun.Item(i).Name, name))
-                    return chillun.Item(i);
+            children = top.ChildNodes;
+            for (i = 0; i < children.Count; ++i) {
+                if (0 == String.Compare(children.Item(i).Name, name))
+                    return children.Item(i);
             }
 
             System.Xml.XmlNode n = Doc.CreateElement(name);
@@ -541,30 +541,30 @@ namespace Telsalin.Shared
         internal static int AddCompilerForExtension(System.Xml.XmlDocument Doc, string root, string ext)
         {
             System.Xml.XmlNode compilers, compiler;
-            System.Xml.XmlNodeList chillun;
+            System.Xml.XmlNodeList children;
 
             compilers = GetCompilersNode(Doc, root);
 
-            chillun = compilers.ChildNodes;
+            children = compilers.ChildNodes;
             compiler = null;
             int i = 0;
             // Stops at the first compiler entry for this language and extension, so repeated runs
             // update that entry instead of adding another. Both attributes must exist, or reading
             // Value throws.
-            if (i < chillun.Count) {
+            if (i < children.Count) {
                 do {
-                    if ((0 == String.Compare(chillun.Item(i).Name, "compiler"))) {
+                    if ((0 == String.Compare(children.Item(i).Name, "compiler"))) {
                         System.Xml.XmlAttribute a;
                         string name = "language";
-                        a = chillun.Item(i).Attributes[name];
+                        a = children.Item(i).Attributes[name];
                         string extName = "extension";
                         System.Xml.XmlAttribute e;
-                        e = chillun.Item(i).Attributes[extName];
+                        e = children.Item(i).Attributes[extName];
                         if (0 == String.Compare(a.Value, "telsalin") && 0 == String.Compare(e.Value, ext))
-                            compiler = chillun.Item(i);
+                            compiler = children.Item(i);
                     }
                     i++;
-                } while (i < chillun.Count && null == compiler);
+                } while (i < children.Count && null == compiler);
             }
             AddOneCompiler(Doc, compilers, compiler, ext);
             return 1;
@@ -572,17 +572,16 @@ namespace Telsalin.Shared
 
         internal static int forceDebugOn(System.Xml.XmlDocument Doc)
         {
-            System.Xml.XmlNode compilers, system_web;
-            system_web = GetCompilersNode(Doc, "system.web");
+            System.Xml.XmlNode compilers, compilation;
+            compilers = GetCompilersNode(Doc, "system.web");
             // The parent of compilers under system.web is the compilation element, and that is
             // where debug is set.
-            compilers = system_web.ParentNode;
-            string debug = "debug";
+            compilation = compilers.ParentNode;
             System.Xml.XmlAttribute att;
-            att = (System.Xml.XmlAttribute)compilers.Attributes[debug];
+            att = compilation.Attributes["debug"];
             if (null == att) {
-                att = (System.Xml.XmlAttribute)Doc.CreateAttribute("debug");
-                compilers.Attributes.Append(att);
+                att = Doc.CreateAttribute("debug");
+                compilation.Attributes.Append(att);
             }
             att.Value = "true";
             return 1;
@@ -795,7 +794,7 @@ namespace Telsalin.Shared
 
         unsafe internal static void SetDecfThreadContext(decf_thread_context* context)
         {
-            TlsSetValue(oi, (void*)context);
+            TlsSetValue(decfTlsIndex, (void*)context);
         }
 
 
@@ -803,10 +802,10 @@ namespace Telsalin.Shared
         {
             // The TLS slot is allocated only once; 0xFFFFFFFF is the TLS_OUT_OF_INDEXES failure
             // value.
-            if (oc == 0) {
-                oc = 1;
-                oi = TlsAlloc();
-                if (oi == 0xFFFFFFFF)
+            if (decfTlsAllocated == 0) {
+                decfTlsAllocated = 1;
+                decfTlsIndex = TlsAlloc();
+                if (decfTlsIndex == 0xFFFFFFFF)
                     return false;
             }
             return true;
