@@ -16,7 +16,7 @@ namespace Telsalin.Shared
         /// </summary>
         unsafe internal static uint astrcpy(byte* dst, byte* src)
         {
-            byte*  d = (dst);
+            byte*  d = dst;
             byte   c;
 
             while ((c = *src++) != 0)
@@ -38,7 +38,7 @@ namespace Telsalin.Shared
                 
             // astrcpy counts the terminator, so subtracting 1 leaves end pointing at the new
             // terminator of the joined string.
-            byte* end  = (d + astrcpy(d,src) - 1);
+            byte* end  = d + astrcpy(d,src) - 1;
 
         	// Returns the total length of the joined string plus its terminator, e.g. "ab" + "cd"
         	// gives 5.
@@ -88,7 +88,7 @@ namespace Telsalin.Shared
         /// </summary>
         unsafe internal static byte* gstrncpy0 (byte* dst,byte* src,unsigned len)
         {
-        	strncpy((dst),(src),len);
+        	strncpy(dst,src,len);
         	*(dst + len-1) = 0;
         	return dst;
         }
@@ -394,8 +394,7 @@ namespace Telsalin.Shared
                     // Both parameter types are taken from the first element, so the operator
                     // looked up is the (T, T) overload.
                     operandTypes[1] = operandTypes[0];
-                    string opName = up != 0 ? "op_LessThan" : "op_GreaterThan";
-                    Telsalin.RefComparer rc = new Telsalin.RefComparer(o, operandTypes[0].GetMethod(opName, operandTypes)
+                    Telsalin.RefComparer rc = new Telsalin.RefComparer(o, operandTypes[0].GetMethod(up != 0 ? "op_LessThan" : "op_GreaterThan", operandTypes)
                         , operandTypes[0].GetMethod(up == 0 ? "op_LessThan" : "op_GreaterThan", operandTypes));
                     System.Array.Sort(ix,rc);
                     // Writes 32-bit indexes over the handle array, so each handle slot afterwards
@@ -417,11 +416,9 @@ namespace Telsalin.Shared
         unsafe internal static void* _EnumeratorCreate(void* handle)
         {
             object o = GetSavedObject(handle);
-            Type t = typeof(System.Collections.IEnumerable);
-
             void* result = null;
-            if (t.IsInstanceOfType(o))
-                result = SaveObject(((System.Collections.IEnumerable)o).GetEnumerator());
+            if (o is System.Collections.IEnumerable enumerable)
+                result = SaveObject(enumerable.GetEnumerator());
 
             return result;
         }
@@ -433,10 +430,8 @@ namespace Telsalin.Shared
                 System.Collections.IEnumerator e = (System.Collections.IEnumerator)GetSavedObject(handle);
 
                 // At the end of the enumeration lp is left unchanged and 0 is still returned.
-                if (e.MoveNext()) {
-                    object t = e.Current;
-                    *((int*)lp) = ObjectToPock(sdyalog, t);
-                }
+                if (e.MoveNext())
+                    *((int*)lp) = ObjectToPock(sdyalog, e.Current);
             } catch (Exception any) {
                 return ReturnException(sdyalog, any);
             }
@@ -452,15 +447,12 @@ namespace Telsalin.Shared
 
             System.Collections.ArrayList a = new System.Collections.ArrayList(16);
             try {
-                while (e.MoveNext()) {
-                    object t = e.Current;
-                    a.Add(t);
-                }
+                while (e.MoveNext())
+                    a.Add(e.Current);
             } catch (Exception any) {
                 return ReturnException(sdyalog, any);
             }
-            System.Array result = a.ToArray();
-            *((int*)lp) = ObjectToPock(sdyalog, result);
+            *((int*)lp) = ObjectToPock(sdyalog, a.ToArray());
 
             return 0;
         }
@@ -553,13 +545,11 @@ namespace Telsalin.Shared
             // Value throws.
             if (i < children.Count) {
                 do {
-                    if ((0 == String.Compare(children.Item(i).Name, "compiler"))) {
+                    if (0 == String.Compare(children.Item(i).Name, "compiler")) {
                         System.Xml.XmlAttribute a;
-                        string name = "language";
-                        a = children.Item(i).Attributes[name];
-                        string extName = "extension";
+                        a = children.Item(i).Attributes["language"];
                         System.Xml.XmlAttribute e;
-                        e = children.Item(i).Attributes[extName];
+                        e = children.Item(i).Attributes["extension"];
                         if (0 == String.Compare(a.Value, "telsalin") && 0 == String.Compare(e.Value, ext))
                             compiler = children.Item(i);
                     }
@@ -591,14 +581,12 @@ namespace Telsalin.Shared
         {
             System.Xml.XmlAttribute att;
             System.Xml.XmlNode pm_node;
-            string name;
             System.Xml.XmlNode configNode = GetNamedChild(Doc, Doc, "configuration");
             System.Xml.XmlNode root = GetNamedChild(Doc, configNode, "system.web");
             pm_node = GetNamedChild(Doc, root, "processModel");
-            name = "userName";
-            att = (System.Xml.XmlAttribute)pm_node.Attributes[name];
+            att = pm_node.Attributes["userName"];
             if (null == att) {
-                att = (System.Xml.XmlAttribute)Doc.CreateAttribute("userName");
+                att = Doc.CreateAttribute("userName");
                 pm_node.Attributes.Append(att);
             }
             att.Value = "SYSTEM";
@@ -794,7 +782,7 @@ namespace Telsalin.Shared
 
         unsafe internal static void SetDecfThreadContext(decf_thread_context* context)
         {
-            TlsSetValue(decfTlsIndex, (void*)context);
+            TlsSetValue(decfTlsIndex, context);
         }
 
 
@@ -823,26 +811,25 @@ namespace Telsalin.Shared
         {
             int i = 0;
 
-            if (0u == (x & 0b1111111111111111_0000000000000000)) {
+            if (0u == (x & 0xFFFF0000)) {
                 i = 16;
                 x <<= 16;
             }
-            if (0u == (x & 0b1111111100000000_0000000000000000)) {
+            if (0u == (x & 0xFF000000)) {
                 i += 8;
                 x <<= 8;
             }
-            if (0u == (x & 0b1111000000000000_0000000000000000)) {
+            if (0u == (x & 0xF0000000)) {
                 i += 4;
                 x <<= 4;
             }
-            if (0u == (x & 0b1100000000000000_0000000000000000)) {
+            if (0u == (x & 0xC0000000)) {
                 i += 2;
-                // Multiplying by 4 is the same as shifting left by 2.
-                x *= 4;
+                x <<= 2;
             }
-            if (0u == (x & 0b1000000000000000_0000000000000000)) {
+            if (0u == (x & 0x80000000)) {
                 ++i;
-                if (0u == (x & 0b0100000000000000_0000000000000000))
+                if (0u == (x & 0x40000000))
                     return 32;
             }
 
@@ -858,33 +845,33 @@ namespace Telsalin.Shared
             int k;
 
             x = *y;
-            if (0 != (x & 0b0000000000000000_0000000000000111)) {
-                if (0 != (x & 0b0000000000000000_0000000000000001))
+            if (0 != (x & 0x7)) {
+                if (0 != (x & 0x1))
                     return 0;
-                if (0 != (x & 0b0000000000000000_0000000000000010)) {
+                if (0 != (x & 0x2)) {
                     *y = x >> 1; return 1;
                 }
                 *y = x >> 2; return 2;
             }
 
             k = 0;
-            if (0 == (x & 0b00000000000000_1111111111111111)) {
+            if (0 == (x & 0xFFFF)) {
                 k = 16;
                 x >>= 16;
             }
-            if (0 == (x & 0b0000000000000_11111111)) {
+            if (0 == (x & 0xFF)) {
                 k += 8;
                 x >>= 8;
             }
-            if (0 == (x & 0b0000000_1111)) {
+            if (0 == (x & 0xF)) {
                 k += 4;
                 x >>= 4;
             }
-            if (0 == (x & 0b0000000_11)) {
+            if (0 == (x & 0x3)) {
                 k += 2;
                 x >>= 2;
             }
-            if (0 == (x & 0b00000000_00000001)) {
+            if (0 == (x & 0x1)) {
                 ++k;
                 if (0 == (x >>= 1))
                     return 32;
@@ -931,7 +918,7 @@ namespace Telsalin.Shared
             result = HighZeroBits(b->x[b->wds - 1]) - 4;
             if (p2 > 0)
                 result -= p2;
-            return result & (31);
+            return result & 31;
         }
 
 
