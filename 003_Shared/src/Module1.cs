@@ -21,8 +21,7 @@ internal static unsafe Object APLDOUBToDec128(sTelsalinInterfaces* sdyalog, Pock
     {
         // Data starts at 12 + rank*4 and each double takes 8 bytes. A zero or negative el selects
         // the first element, so a rank-2 pocket with el 3 reads from offset 12 + 8 + 24 = 44.
-        Dec128 value = new Dec128(*(Double*)((byte*)p + 12 + (*(Int32*)((byte*)p + 8) >> 4 & 15) * 4 + (el <= 0 ? 0 : el) * 8));
-        result = value;
+        result = new Dec128(*(Double*)((byte*)p + 12 + (*(Int32*)((byte*)p + 8) >> 4 & 15) * 4 + (el <= 0 ? 0 : el) * 8));
     }
     return result;
 }
@@ -39,8 +38,7 @@ internal static unsafe Object APLDECFToDec128(sTelsalinInterfaces* sdyalog, Pock
     {
         // Decimal-float elements take 16 bytes, so el 2 in a rank-1 pocket reads from offset 12 +
         // 4 + 32 = 48.
-        Dec128 value = new Dec128(*(apldecf128*)((byte*)p + 12 + (*(Int32*)((byte*)p + 8) >> 4 & 15) * 4 + (el <= 0 ? 0 : el) * 16));
-        result = value;
+        result = new Dec128(*(apldecf128*)((byte*)p + 12 + (*(Int32*)((byte*)p + 8) >> 4 & 15) * 4 + (el <= 0 ? 0 : el) * 16));
     }
     return result;
 }
@@ -209,23 +207,19 @@ internal static unsafe Object APLCHARToObject(sTelsalinInterfaces* sdyalog, Pock
 }
 internal static unsafe Object APLNCHARToObject(sTelsalinInterfaces* sdyalog, Pocket * p, Int32 el, System.Type t)
 {
-    Object obj = APLCHARToObject(sdyalog, p, el, t);
-    return obj;
+    return APLCHARToObject(sdyalog, p, el, t);
 }
 internal static unsafe Object APLWCHAR8ToObject(sTelsalinInterfaces* sdyalog, Pocket * p, Int32 el, System.Type t)
 {
-    Object obj = APLCHARToObject(sdyalog, p, el, t);
-    return obj;
+    return APLCHARToObject(sdyalog, p, el, t);
 }
 internal static unsafe Object APLWCHAR16ToObject(sTelsalinInterfaces* sdyalog, Pocket * p, Int32 el, System.Type t)
 {
-    Object obj = APLCHARToObject(sdyalog, p, el, t);
-    return obj;
+    return APLCHARToObject(sdyalog, p, el, t);
 }
 internal static unsafe Object APLWCHAR32ToObject(sTelsalinInterfaces* sdyalog, Pocket * p, Int32 el, System.Type t)
 {
-    Object obj = APLCHARToObject(sdyalog, p, el, t);
-    return obj;
+    return APLCHARToObject(sdyalog, p, el, t);
 }
 internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog, Pocket * p, Int32 el, System.Type t, Int32 t_index)
 {
@@ -519,7 +513,6 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
 	Stream input_stream = null;
 	byte[] unicode_bytes;
 	byte[] buffer;
-	int read_bytes;
 	int file_length;
 	char[] str_buffer = null;
 
@@ -807,7 +800,7 @@ internal static unsafe Object PockToSimpleValueType(sTelsalinInterfaces* sdyalog
 			        return 0;
 			    }
 			    ++cp2;
-				c1 = (sbyte) s2[compareDiff + (int) (cp2 - s2)];
+				c1 = (sbyte) s2[compareDiff + (cp2 - s2)];
 			    c2 = (sbyte) cp2[0];
 		    } while (c1 >= c2);
 		}
